@@ -1,0 +1,15 @@
+using VallezaFramework;
+using UnityEngine;
+
+public class GameStartInitSceneComponent : SceneComponent
+{
+    public override void StartComponent()
+    {
+        ShowView(typeof(Login));
+    }
+
+    public override void EndComponent()
+    {
+        
+    }
+}

@@ -1,4 +1,4 @@
-using VallezaFramework;
+using DltFramework;
 using Microsoft.MixedReality.Toolkit.UI;
 using TMPro;
 using UnityEngine;

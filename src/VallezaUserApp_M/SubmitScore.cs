@@ -1,5 +1,5 @@
 using System.Diagnostics.Tracing;
-using VallezaFramework;
+using DltFramework;
 using Microsoft.MixedReality.Toolkit.UI;
 using TMPro;
 using UnityEngine;

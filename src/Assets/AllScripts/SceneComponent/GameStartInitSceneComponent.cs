@@ -1,4 +1,4 @@
-using VallezaFramework;
+using DltFramework;
 using UnityEngine;
 
 public class GameStartInitSceneComponent : SceneComponent

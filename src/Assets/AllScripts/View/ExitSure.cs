@@ -1,7 +1,7 @@
 using System;
 using DG.Tweening;
 using Cysharp.Threading.Tasks;
-using VallezaFramework;
+using DltFramework;
 using Microsoft.MixedReality.Toolkit.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
-using VallezaFramework;
+using DltFramework;
 using Microsoft.MixedReality.Toolkit.UI;
 using UnityEngine;
 using UnityEngine.Events;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using VallezaFramework;
+using DltFramework;
 using UnityEngine.UI;
 using Microsoft.MixedReality.Toolkit.UI;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using VallezaFramework;
+using DltFramework;
 using TMPro;
 using UnityEngine.UI;
 using Microsoft.MixedReality.Toolkit.UI;

@@ -391,7 +391,7 @@ namespace UnityEngine
             {
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!field.IsNotSerialized && (field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                    if ((field.Attributes & FieldAttributes.NotSerialized) == 0 && (field.IsPublic || field.IsDefined(typeof(SerializeField))))
                     {
                         yield return field;
                     }
@@ -400,7 +400,7 @@ namespace UnityEngine
         }
 
         static bool IsSerializableClass(Type type) =>
-            type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && type.IsSerializable
+            type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && (type.Attributes & TypeAttributes.Serializable) != 0
             && !typeof(Delegate).IsAssignableFrom(type) && !type.IsArray;
 
         internal static void FillDefaults(object target, int depth)

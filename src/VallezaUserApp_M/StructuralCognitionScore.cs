@@ -42,6 +42,12 @@ public class StructuralCognitionScore : BaseWindow
         _downPageInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.AddListener(OnDownPageRelease);
         _downPagePressableButtonHoloLens2.ButtonPressed.AddListener(OnDownPagePressed);
         _downPagePressableButtonHoloLens2.ButtonReleased.AddListener(OnDownPageRelease);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.AddListener(OnReturnEnter);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.AddListener(OnReturnExit);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.AddListener(OnReturnPressed);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.AddListener(OnReturnRelease);
+        _returnPressableButtonHoloLens2.ButtonPressed.AddListener(OnReturnPressed);
+        _returnPressableButtonHoloLens2.ButtonReleased.AddListener(OnReturnRelease);
     }
 
     private void TotalScore()
@@ -160,5 +166,11 @@ public class StructuralCognitionScore : BaseWindow
         _downPageInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.RemoveListener(OnDownPageRelease);
         _downPagePressableButtonHoloLens2.ButtonPressed.RemoveListener(OnDownPagePressed);
         _downPagePressableButtonHoloLens2.ButtonReleased.RemoveListener(OnDownPageRelease);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.RemoveListener(OnReturnEnter);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.RemoveListener(OnReturnExit);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.RemoveListener(OnReturnPressed);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.RemoveListener(OnReturnRelease);
+        _returnPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnReturnPressed);
+        _returnPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnReturnRelease);
     }
 }

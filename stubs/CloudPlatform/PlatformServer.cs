@@ -59,7 +59,7 @@ public class PlatformServer : IDisposable
             {
                 context = _listener.GetContext();
             }
-            catch (Exception) when (!_listener.IsListening)
+            catch (Exception)
             {
                 return;
             }

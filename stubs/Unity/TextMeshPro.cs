@@ -1,5 +1,5 @@
-// Stand-in for TextMeshPro (TMPro) and AVPro Video: texts, the input field that opens the headset keyboard,
-// and a media player that prints what would be played.
+// Stand-in for TextMeshPro (TMPro), AVPro Video and DOTween: texts, the input field that opens the headset
+// keyboard, a media player that prints what would be played, and a local move spread over the frames.
 using UnityEngine;
 
 namespace TMPro
@@ -41,7 +41,6 @@ namespace RenderHeads.Media.AVProVideo
 
 namespace DG.Tweening
 {
-    // Stand-in for DOTween: a local move spread over the frames of the given duration.
     public static class ShortcutExtensions
     {
         public static void DOLocalMove(this Transform target, Vector3 endValue, float duration) =>

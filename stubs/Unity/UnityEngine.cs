@@ -460,7 +460,9 @@ namespace UnityEngine
                 foreach (var item in list)
                 {
                     if (!(item is Delegate))
+                    {
                         copy.Add(CopyValue(item, map));
+                    }
                 }
                 return copy;
             }

@@ -146,8 +146,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Transform : Component
@@ -340,7 +338,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time => (float)Engine.time;
         public static float deltaTime => Engine.FrameStep;
     }
 

@@ -28,22 +28,24 @@ namespace DltFramework
 
         public void ShowView(Type type)
         {
-            if (GetViewState(type))
+            var view = GetView(type);
+            if (view.gameObject.activeSelf)
             {
                 return;
             }
-            GetView(type).gameObject.SetActive(true);
-            GetView(type).Init();
+            view.gameObject.SetActive(true);
+            view.Init();
         }
 
         public void HideView(Type type)
         {
-            if (!GetViewState(type))
+            var view = GetView(type);
+            if (!view.gameObject.activeSelf)
             {
                 return;
             }
-            GetView(type).OnViewHide();
-            GetView(type).gameObject.SetActive(false);
+            view.OnViewHide();
+            view.gameObject.SetActive(false);
         }
     }
 

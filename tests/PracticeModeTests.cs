@@ -100,9 +100,9 @@ public class PracticeModeTests
         Assert.Equal(Devices.Select((_, i) => PlaceholderScene.DevicePosition(i)), Devices.Select(d => Position(s, d)));
         Assert.True(s.Outlined("TLT_dr_a") && Movable(s, "TLT_dr_a") && s.Of<BoxCollider>("TLT_dr_a").enabled);
         Assert.False(Movable(s, "TLT_dr_b"));
-        s.Focus("TLT_dr_a", true);
+        s.Do("gaze TLT_dr_a");
         Assert.True(s.Shown("TLT_dr_aToolTip"));
-        s.Focus("TLT_dr_a", false);
+        s.Do("gaze");
         Assert.False(s.Shown("TLT_dr_aToolTip"));
 
         Assert.Contains("[audio] 拆分_TLT_dr_a", s.Do("grab TLT_dr_a 0.3 0 0"));

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using DltFramework;
-using Microsoft.MixedReality.Toolkit.UI;
 using Microsoft.MixedReality.Toolkit.Utilities;
 using UnityEngine;
 using Xunit;
@@ -48,8 +47,6 @@ public sealed class Session : IDisposable
     public T Of<T>(string path) => Get(path).GetComponent<T>();
 
     public bool Outlined(string device) => Of<MeshOutline>(device.ToLowerInvariant() + "_mesh").enabled;
-
-    public void Focus(string path, bool focus) => Of<Interactable>(path).SetFocus(focus);
 
     public void ShowModeSelection()
     {

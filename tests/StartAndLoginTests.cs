@@ -121,9 +121,9 @@ public class StartAndLoginTests
     public void FocusSwapsTheButtonImagesAndAFingerPressPlaysBothSounds()
     {
         using var s = new Session();
-        s.Focus("Login/Login", true);
+        s.Do("gaze Login/Login");
         Assert.Equal((true, false), (s.Shown("LoginSelect"), s.Shown("LoginNoSelect")));
-        s.Focus("Login/Login", false);
+        s.Do("gaze");
         Assert.Equal((false, true), (s.Shown("LoginSelect"), s.Shown("LoginNoSelect")));
         Assert.Contains("[audio] MRTK_ButtonPress\n[audio] MRTK_ButtonUnpress", s.Do("touch Login/AccountSelection").Replace("\r", ""));
         Assert.Equal(new[] { "AccountSelect" }, s.Windows());

@@ -16,6 +16,7 @@ public class Player
 {
     public const string DefaultPlatformUrl = "http://127.0.0.1:5080";
     private readonly TextWriter _output;
+    private Interactable _gazed;
 
     public Player(TextWriter output) => _output = output;
 
@@ -79,13 +80,16 @@ public class Player
             case "look":
                 LookObject(Resolve(rest) ?? throw new RefusedException("no object " + rest));
                 break;
+            case "gaze":
+                Gaze(rest == "" ? null : Interactable(rest));
+                break;
             case "click":
                 var clicked = Interactable(rest);
-                clicked.SetFocus(true);
+                Gaze(clicked);
                 clicked.SetPress(true);
                 clicked.SetPress(false);
                 clicked.TriggerOnClick();
-                clicked.SetFocus(false);
+                Gaze(null);
                 break;
             case "touch":
                 var touched = Target(rest);
@@ -117,7 +121,7 @@ public class Player
                 Engine.QuitRequested = true;
                 break;
             default:
-                throw new RefusedException("unknown command: " + command + " (look, click, touch, type, grab, wait, call, quit)");
+                throw new RefusedException("unknown command: " + command + " (look, gaze, click, touch, type, grab, wait, call, quit)");
         }
     }
 
@@ -132,11 +136,22 @@ public class Player
         {
             throw new RefusedException(path + " cannot be moved by hand now");
         }
-        device.SetFocus(true);
+        Gaze(device);
         device.SetPress(true);
         device.transform.localPosition = new Vector3(position[0], position[1], position[2]);
         device.SetPress(false);
-        device.SetFocus(false);
+        Gaze(null);
+    }
+
+    // Focus off the object looked at before, if it is another, then focus on the new one (none: look away).
+    private void Gaze(Interactable next)
+    {
+        if (_gazed != null && _gazed != next)
+        {
+            _gazed.SetFocus(false);
+        }
+        next?.SetFocus(true);
+        _gazed = next;
     }
 
     private void Call(GameObject target, string methodName, string[] args)

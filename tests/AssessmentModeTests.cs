@@ -91,6 +91,22 @@ public class AssessmentModeTests
     }
 
     [Fact]
+    public void ARandomCountOverTheDeviceCountAsksEachDeviceOnce()
+    {
+        using var s = new Session();
+        StructuralCognitionSceneComponent().RandomCount = 7;
+        s.ShowModeSelection();
+        s.Do("click ModeSelection/AssessmentMode", "wait 0.5");
+        Assert.All(Devices, d => Assert.True(s.Outlined(d)));
+        foreach (var device in Devices)
+        {
+            s.Do("click " + device);
+            Name(s, device, NameOf(device));
+        }
+        Assert.Contains("EndStructuralCognition", s.Windows());
+    }
+
+    [Fact]
     public void AWrongNameScoresNothingAndHoldsTheEndBack()
     {
         var (s, chosen) = StartCognition();
@@ -181,6 +197,8 @@ public class AssessmentModeTests
 
         var step = Assert.Single(Assert.Single(s.Platform.Records.Values).steps);
         Assert.Equal(("100.00", "100.00", "0"), (step["totalScore"], step["stepscore"], step["stepnum"]));
+        DltFramework.ListenerFrameComponent.Instance.cloudPlatformSceneComponent.ExpStep("1", "0", "液体 & 气体", "100.00");
+        Assert.Equal("液体 & 气体", Assert.Single(s.Platform.Records.Values).steps[1]["stepdesc"]);
         Assert.Equal(new[] { "StructuralCognitionScore" }, s.Windows());
         Assert.All(Enumerable.Range(1, 3), i => Assert.Equal((50f / 3).ToString(), Text(s, $"StructuralCognitionScore/Group/Item{i}/Content")));
         Assert.Equal(("50", "总成绩:100.00"), (Text(s, "StructuralCognitionScore/Score"), Text(s, "StructuralCognitionScore/TotalScore")));
@@ -222,6 +240,9 @@ public class AssessmentModeTests
         Assert.True(s.Shown("AssessmentModeDeviceAssembly/Return") && s.Shown("AssessmentModeDeviceAssembly/ShowScore"));
         s.Do("click AssessmentModeDeviceAssembly/Return", "click ExitAssessmentMode/Sure");
         Assert.Equal(new[] { "ModeSelection" }, s.Windows());
+        s.Do("click ModeSelection/AssessmentMode", "click StructuralCognition/Skip", "click SkipStructuralCognition/Sure", "wait 1");
+        Place(s, AssemblyOrder[0], AssemblyOrder[1]);
+        Assert.Equal(new[] { 50f / 6, 50f / 6 }, AssemblyScore().OrderBy(p => p.Key).Take(2).Select(p => p.Value));
     }
 
     [Fact]

@@ -73,6 +73,8 @@ public class StartAndLoginTests
         s.Do("click Login/AccountSelection", "click Action#3", "click AccountSelect/Return");
         Assert.Equal("teacher01", s.Of<TMP_InputField>("Login/Account").text);
         Assert.Equal("654321", s.Of<TMP_InputField>("Login/Password").text);
+        s.Do("click Login/AccountSelection", "touch AccountSelect/Return");
+        Assert.Equal(new[] { "Login" }, s.Windows());
     }
 
     [Fact]

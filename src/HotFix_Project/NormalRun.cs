@@ -99,11 +99,11 @@ public class NormalRun : BaseWindow
 
     private void OnLiquidEnter()
     {
+        liquidCoroutine = StartCoroutine(SetLiquidHighLightTask(false));
+
         DisPlayObj(true, _liquidSelect);
         DisPlayObj(false, _liquidNoSelect);
         DisPlayObj(false, _liquidHighLight);
-
-        liquidCoroutine = StartCoroutine(SetLiquidHighLightTask(false));
     }
 
     private void OnLiquidExit()
@@ -146,11 +146,11 @@ public class NormalRun : BaseWindow
 
     private void OnGasEnter()
     {
+        gasCoroutine = StartCoroutine(SetGasHighLightTask(false));
+
         DisPlayObj(true, _gasSelect);
         DisPlayObj(false, _gasNoSelect);
         DisPlayObj(false, _gasHighLight);
-
-        gasCoroutine = StartCoroutine(SetGasHighLightTask(false));
     }
 
     private void OnGasExit()

@@ -10,18 +10,18 @@ namespace Microsoft.MixedReality.Toolkit.UI
 {
     public class ReceiverBase
     {
-        public UnityEvent OnFocusOn = new UnityEvent();
-        public UnityEvent OnFocusOff = new UnityEvent();
-        public UnityEvent OnPress = new UnityEvent();
-        public UnityEvent OnRelease = new UnityEvent();
     }
 
     public class InteractableOnFocusReceiver : ReceiverBase
     {
+        public UnityEvent OnFocusOn = new UnityEvent();
+        public UnityEvent OnFocusOff = new UnityEvent();
     }
 
     public class InteractableOnPressReceiver : ReceiverBase
     {
+        public UnityEvent OnPress = new UnityEvent();
+        public UnityEvent OnRelease = new UnityEvent();
     }
 
     public class InteractableOnTouchReceiver : ReceiverBase

@@ -84,6 +84,10 @@ public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
         foreach (var item in deviceEntityNameList)
         {
             DisplayEntity(false, item.targetEntity);
+            if (onClickAcitons.TryGetValue(item.deviceEntityName, out Action action))
+            {
+                ((InteractableOnPressReceiver)GetEntity<Interactable>(item.deviceEntityName).InteractableEvents[0].Receiver).OnRelease.RemoveListener(new UnityAction(action.Invoke));
+            }
         }
     }
 

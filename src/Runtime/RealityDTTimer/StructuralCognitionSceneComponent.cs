@@ -54,6 +54,7 @@ public class StructuralCognitionSceneComponent : SceneComponent
         RandomDeviceList.Clear();
         DeviceNameDic.Clear();
         currentScore.Clear();
+        RandomCount = Math.Min(RandomCount, StructuralCognitionDeviceList.Count);
         int index;
         DeviceNameList deviceNameList;
         for (index = 0; index < RandomCount; index++)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -84,7 +85,7 @@ public class CloudPlatform
                 reqStr = DataFrameComponent.String_BuilderString(reqStr, "&");
             }
 
-            reqStr = DataFrameComponent.String_BuilderString(reqStr, pairs.Key, "=", pairs.Value);
+            reqStr = DataFrameComponent.String_BuilderString(reqStr, Uri.EscapeDataString(pairs.Key), "=", Uri.EscapeDataString(pairs.Value));
         }
 
         return Regex.Unescape(reqStr);

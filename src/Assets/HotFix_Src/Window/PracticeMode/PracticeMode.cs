@@ -33,31 +33,31 @@ public class PracticeMode : BaseWindow
     private Image _returnNoSelect;
     public override void Init()
     {
-        _deviceRunInteractable.InteractableEvents[0].Receiver.OnFocusOn.AddListener(OnDeviceRunEnter);
-        _deviceRunInteractable.InteractableEvents[0].Receiver.OnFocusOff.AddListener(OnDeviceRunExit);
-        _deviceRunInteractable.InteractableEvents[1].Receiver.OnPress.AddListener(OnDeviceRunPressed);
-        _deviceRunInteractable.InteractableEvents[1].Receiver.OnRelease.AddListener(OnDeviceRunRelease);
+        _deviceRunInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.AddListener(OnDeviceRunEnter);
+        _deviceRunInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.AddListener(OnDeviceRunExit);
+        _deviceRunInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.AddListener(OnDeviceRunPressed);
+        _deviceRunInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.AddListener(OnDeviceRunRelease);
         _deviceRunPressableButtonHoloLens2.ButtonPressed.AddListener(OnDeviceRunPressed);
         _deviceRunPressableButtonHoloLens2.ButtonReleased.AddListener(OnDeviceRunRelease);
         
-        _deviceSplitInteractable.InteractableEvents[0].Receiver.OnFocusOn.AddListener(OnDeviceSplitEnter);
-        _deviceSplitInteractable.InteractableEvents[0].Receiver.OnFocusOff.AddListener(OnDeviceSplitExit);
-        _deviceSplitInteractable.InteractableEvents[1].Receiver.OnPress.AddListener(OnDeviceSplitPressed);
-        _deviceSplitInteractable.InteractableEvents[1].Receiver.OnRelease.AddListener(OnDeviceSplitRelease);
+        _deviceSplitInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.AddListener(OnDeviceSplitEnter);
+        _deviceSplitInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.AddListener(OnDeviceSplitExit);
+        _deviceSplitInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.AddListener(OnDeviceSplitPressed);
+        _deviceSplitInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.AddListener(OnDeviceSplitRelease);
         _deviceSplitPressableButtonHoloLens2.ButtonPressed.AddListener(OnDeviceSplitPressed);
         _deviceSplitPressableButtonHoloLens2.ButtonReleased.AddListener(OnDeviceSplitRelease);
         
-        _deviceAssemblyInteractable.InteractableEvents[0].Receiver.OnFocusOn.AddListener(OnDeviceAssemblyEnter);
-        _deviceAssemblyInteractable.InteractableEvents[0].Receiver.OnFocusOff.AddListener(OnDeviceAssemblyExit);
-        _deviceAssemblyInteractable.InteractableEvents[1].Receiver.OnPress.AddListener(OnDeviceAssemblyPressed);
-        _deviceAssemblyInteractable.InteractableEvents[1].Receiver.OnRelease.AddListener(OnDeviceAssemblyRelease);
+        _deviceAssemblyInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.AddListener(OnDeviceAssemblyEnter);
+        _deviceAssemblyInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.AddListener(OnDeviceAssemblyExit);
+        _deviceAssemblyInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.AddListener(OnDeviceAssemblyPressed);
+        _deviceAssemblyInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.AddListener(OnDeviceAssemblyRelease);
         _deviceAssemblyPressableButtonHoloLens2.ButtonPressed.AddListener(OnDeviceAssemblyPressed);
         _deviceAssemblyPressableButtonHoloLens2.ButtonReleased.AddListener(OnDeviceAssemblyRelease);
         
-        _returnInteractable.InteractableEvents[0].Receiver.OnFocusOn.AddListener(OnReturnEnter);
-        _returnInteractable.InteractableEvents[0].Receiver.OnFocusOff.AddListener(OnReturnExit);
-        _returnInteractable.InteractableEvents[1].Receiver.OnPress.AddListener(OnReturnPressed);
-        _returnInteractable.InteractableEvents[1].Receiver.OnRelease.AddListener(OnReturnRelease);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.AddListener(OnReturnEnter);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.AddListener(OnReturnExit);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.AddListener(OnReturnPressed);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.AddListener(OnReturnRelease);
         _returnPressableButtonHoloLens2.ButtonPressed.AddListener(OnReturnPressed);
         _returnPressableButtonHoloLens2.ButtonReleased.AddListener(OnReturnRelease);
     }
@@ -223,31 +223,31 @@ public class PracticeMode : BaseWindow
     public override void OnViewHide()
     {
         base.OnViewHide();
-        _deviceRunInteractable.InteractableEvents[0].Receiver.OnFocusOn.RemoveListener(OnDeviceRunEnter);
-        _deviceRunInteractable.InteractableEvents[0].Receiver.OnFocusOff.RemoveListener(OnDeviceRunExit);
-        _deviceRunInteractable.InteractableEvents[1].Receiver.OnPress.RemoveListener(OnDeviceRunPressed);
-        _deviceRunInteractable.InteractableEvents[1].Receiver.OnRelease.RemoveListener(OnDeviceRunRelease);
+        _deviceRunInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.RemoveListener(OnDeviceRunEnter);
+        _deviceRunInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.RemoveListener(OnDeviceRunExit);
+        _deviceRunInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.RemoveListener(OnDeviceRunPressed);
+        _deviceRunInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.RemoveListener(OnDeviceRunRelease);
         _deviceRunPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnDeviceRunPressed);
         _deviceRunPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnDeviceRunRelease);
         
-        _deviceSplitInteractable.InteractableEvents[0].Receiver.OnFocusOn.RemoveListener(OnDeviceSplitEnter);
-        _deviceSplitInteractable.InteractableEvents[0].Receiver.OnFocusOff.RemoveListener(OnDeviceSplitExit);
-        _deviceSplitInteractable.InteractableEvents[1].Receiver.OnPress.RemoveListener(OnDeviceSplitPressed);
-        _deviceSplitInteractable.InteractableEvents[1].Receiver.OnRelease.RemoveListener(OnDeviceSplitRelease);
+        _deviceSplitInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.RemoveListener(OnDeviceSplitEnter);
+        _deviceSplitInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.RemoveListener(OnDeviceSplitExit);
+        _deviceSplitInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.RemoveListener(OnDeviceSplitPressed);
+        _deviceSplitInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.RemoveListener(OnDeviceSplitRelease);
         _deviceSplitPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnDeviceSplitPressed);
         _deviceSplitPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnDeviceSplitRelease);
         
-        _deviceAssemblyInteractable.InteractableEvents[0].Receiver.OnFocusOn.RemoveListener(OnDeviceAssemblyEnter);
-        _deviceAssemblyInteractable.InteractableEvents[0].Receiver.OnFocusOff.RemoveListener(OnDeviceAssemblyExit);
-        _deviceAssemblyInteractable.InteractableEvents[1].Receiver.OnPress.RemoveListener(OnDeviceAssemblyPressed);
-        _deviceAssemblyInteractable.InteractableEvents[1].Receiver.OnRelease.RemoveListener(OnDeviceAssemblyRelease);
+        _deviceAssemblyInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.RemoveListener(OnDeviceAssemblyEnter);
+        _deviceAssemblyInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.RemoveListener(OnDeviceAssemblyExit);
+        _deviceAssemblyInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.RemoveListener(OnDeviceAssemblyPressed);
+        _deviceAssemblyInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.RemoveListener(OnDeviceAssemblyRelease);
         _deviceAssemblyPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnDeviceAssemblyPressed);
         _deviceAssemblyPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnDeviceAssemblyRelease);
         
-        _returnInteractable.InteractableEvents[0].Receiver.OnFocusOn.RemoveListener(OnReturnEnter);
-        _returnInteractable.InteractableEvents[0].Receiver.OnFocusOff.RemoveListener(OnReturnExit);
-        _returnInteractable.InteractableEvents[1].Receiver.OnPress.RemoveListener(OnReturnPressed);
-        _returnInteractable.InteractableEvents[1].Receiver.OnRelease.RemoveListener(OnReturnRelease);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.RemoveListener(OnReturnEnter);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.RemoveListener(OnReturnExit);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.RemoveListener(OnReturnPressed);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.RemoveListener(OnReturnRelease);
         _returnPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnReturnPressed);
         _returnPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnReturnRelease);
     }

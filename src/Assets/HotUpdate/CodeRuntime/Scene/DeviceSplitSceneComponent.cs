@@ -157,10 +157,10 @@ public class DeviceSplitSceneComponent : SceneComponent
         if (currentDeviceSplitEntity != null &&
             !string.IsNullOrEmpty(currentDeviceSplitEntity.deviceEntityName))
         {
-            this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver
+            this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver.As<InteractableOnFocusReceiver>()
                 .OnFocusOn
                 .RemoveListener(DeviceSplitEnter);
-            this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver
+            this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver.As<InteractableOnFocusReceiver>()
                 .OnFocusOff
                 .RemoveListener(DeviceSplitExit);
         }
@@ -173,10 +173,10 @@ public class DeviceSplitSceneComponent : SceneComponent
             GetEntity<MeshOutline>(currentDeviceSplitEntity.highEntityNameList[i]).enabled = false;
         }
 
-        this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver
+        this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver.As<InteractableOnFocusReceiver>()
             .OnFocusOn
             .RemoveListener(DeviceSplitEnter);
-        this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver
+        this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver.As<InteractableOnFocusReceiver>()
             .OnFocusOff
             .RemoveListener(DeviceSplitExit);
         AudioFrameComponent.Instance.PlayEffectAudio(currentDeviceSplitEntity.audioName);
@@ -199,10 +199,10 @@ public class DeviceSplitSceneComponent : SceneComponent
         }
 
         Debug.Log(currentDeviceSplitEntity.deviceEntityName);
-        this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver
+        this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver.As<InteractableOnFocusReceiver>()
             .OnFocusOn
             .AddListener(DeviceSplitEnter);
-        this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver
+        this.GetEntity<Interactable>(currentDeviceSplitEntity.deviceEntityName).InteractableEvents[1].Receiver.As<InteractableOnFocusReceiver>()
             .OnFocusOff
             .AddListener(DeviceSplitExit);
     }

@@ -76,8 +76,8 @@ public class AccountSelect : BaseWindow
 			.AddListener(OnReturnPressed);
 		_returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease
 			.AddListener(OnReturnRelease);
-		_returnPressableButtonHoloLens2.ButtonPressed.AddListener(OnSurePressed);
-		_returnPressableButtonHoloLens2.ButtonReleased.AddListener(OnSureRelease);
+		_returnPressableButtonHoloLens2.ButtonPressed.AddListener(OnReturnPressed);
+		_returnPressableButtonHoloLens2.ButtonReleased.AddListener(OnReturnRelease);
 		
 		_sureInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn
 			.AddListener(OnSureEnter);
@@ -231,7 +231,7 @@ public class AccountSelect : BaseWindow
 	private void ShowGroup(int groupIndex)
 	{
 		currentPageIndex = groupIndex;
-		if (accountSelectItemGroup.Count == 1)
+		if (accountSelectItemGroup.Count <= 1)
 		{
 			currentPageIndex = 0;
 			DisPlayObj(false, _downPage,_downPageSelect.gameObject,_downPageNoSelect.gameObject, 
@@ -380,8 +380,8 @@ public class AccountSelect : BaseWindow
 		_returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease
 			.RemoveListener(OnReturnRelease);
 		
-		_returnPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnSurePressed);
-		_returnPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnSureRelease);
+		_returnPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnReturnPressed);
+		_returnPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnReturnRelease);
 		
 		_downPageInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn
 			.RemoveListener(OnDownPageEnter);

@@ -232,7 +232,14 @@ public class PracticeModeDeviceAssemblySceneComponent : SceneComponent
         GetEntity<EntityItem>(currentDeviceAssemblyEntity.deviceEntityName).transform.localScale = Vector3.one;
 
         DeviceAssemblyExit();
-        SetDeviceAssembly(currentDeviceAssemblyIndex + 1);
+        if (currentDeviceAssemblyIndex + 1 < deviceEntityNameList.Count)
+        {
+            SetDeviceAssembly(currentDeviceAssemblyIndex + 1);
+        }
+        else
+        {
+            currentDeviceAssemblyEntity = null;
+        }
     }
 
     //关闭该设备的提示文本

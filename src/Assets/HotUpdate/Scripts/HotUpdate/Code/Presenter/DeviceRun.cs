@@ -26,17 +26,17 @@ public class DeviceRun : BaseWindow
 
     public override void Init()
     {
-        _normalRunInteractable.InteractableEvents[0].Receiver.OnFocusOn.AddListener(OnNormalRunEnter);
-        _normalRunInteractable.InteractableEvents[0].Receiver.OnFocusOff.AddListener(OnNormalRunExit);
-        _normalRunInteractable.InteractableEvents[1].Receiver.OnPress.AddListener(OnNormalRunPressed);
-        _normalRunInteractable.InteractableEvents[1].Receiver.OnRelease.AddListener(OnNormalRunRelease);
+        _normalRunInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.AddListener(OnNormalRunEnter);
+        _normalRunInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.AddListener(OnNormalRunExit);
+        _normalRunInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.AddListener(OnNormalRunPressed);
+        _normalRunInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.AddListener(OnNormalRunRelease);
         _normalRunPressableButtonHoloLens2.ButtonPressed.AddListener(OnNormalRunPressed);
         _normalRunPressableButtonHoloLens2.ButtonReleased.AddListener(OnNormalRunRelease);
 
-        _returnInteractable.InteractableEvents[0].Receiver.OnFocusOn.AddListener(OnReturnEnter);
-        _returnInteractable.InteractableEvents[0].Receiver.OnFocusOff.AddListener(OnReturnExit);
-        _returnInteractable.InteractableEvents[1].Receiver.OnPress.AddListener(OnReturnPressed);
-        _returnInteractable.InteractableEvents[1].Receiver.OnRelease.AddListener(OnReturnRelease);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.AddListener(OnReturnEnter);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.AddListener(OnReturnExit);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.AddListener(OnReturnPressed);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.AddListener(OnReturnRelease);
         _returnPressableButtonHoloLens2.ButtonPressed.AddListener(OnReturnPressed);
         _returnPressableButtonHoloLens2.ButtonReleased.AddListener(OnReturnRelease);
 
@@ -174,17 +174,17 @@ public class DeviceRun : BaseWindow
     public override void OnViewHide()
     {
         base.OnViewHide();
-        _normalRunInteractable.InteractableEvents[0].Receiver.OnFocusOn.RemoveListener(OnNormalRunEnter);
-        _normalRunInteractable.InteractableEvents[0].Receiver.OnFocusOff.RemoveListener(OnNormalRunExit);
-        _normalRunInteractable.InteractableEvents[1].Receiver.OnPress.RemoveListener(OnNormalRunPressed);
-        _normalRunInteractable.InteractableEvents[1].Receiver.OnRelease.RemoveListener(OnNormalRunRelease);
+        _normalRunInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.RemoveListener(OnNormalRunEnter);
+        _normalRunInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.RemoveListener(OnNormalRunExit);
+        _normalRunInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.RemoveListener(OnNormalRunPressed);
+        _normalRunInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.RemoveListener(OnNormalRunRelease);
         _normalRunPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnNormalRunPressed);
         _normalRunPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnNormalRunRelease);
 
-        _returnInteractable.InteractableEvents[0].Receiver.OnFocusOn.RemoveListener(OnReturnEnter);
-        _returnInteractable.InteractableEvents[0].Receiver.OnFocusOff.RemoveListener(OnReturnExit);
-        _returnInteractable.InteractableEvents[1].Receiver.OnPress.RemoveListener(OnReturnPressed);
-        _returnInteractable.InteractableEvents[1].Receiver.OnRelease.RemoveListener(OnReturnRelease);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOn.RemoveListener(OnReturnEnter);
+        _returnInteractable.InteractableEvents[0].Receiver.As<InteractableOnFocusReceiver>().OnFocusOff.RemoveListener(OnReturnExit);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnPress.RemoveListener(OnReturnPressed);
+        _returnInteractable.InteractableEvents[1].Receiver.As<InteractableOnPressReceiver>().OnRelease.RemoveListener(OnReturnRelease);
         _returnPressableButtonHoloLens2.ButtonPressed.RemoveListener(OnReturnPressed);
         _returnPressableButtonHoloLens2.ButtonReleased.RemoveListener(OnReturnRelease);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Text.RegularExpressions;
 using Cysharp.Threading.Tasks;
 using DltFramework;
 using UnityEngine;
@@ -88,6 +87,6 @@ public class CloudPlatform
             reqStr = DataFrameComponent.String_BuilderString(reqStr, Uri.EscapeDataString(pairs.Key), "=", Uri.EscapeDataString(pairs.Value));
         }
 
-        return Regex.Unescape(reqStr);
+        return reqStr;
     }
 }

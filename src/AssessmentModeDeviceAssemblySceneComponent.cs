@@ -16,7 +16,7 @@ public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
 
     public Dictionary<int, float> assemblyScore = new Dictionary<int, float>();
 
-    private Dictionary<string, Action> onClickAcitons = new Dictionary<string, Action>();
+    private Dictionary<string, Action> onClickActions = new Dictionary<string, Action>();
 
     public int currentDeviceAssemblyIndex; //当前装配的设备所在列表位置
     public bool isDeviceAssemblyCorrect; //所有设备装配是否正确
@@ -65,11 +65,11 @@ public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
         foreach (var item in deviceEntityNameList)
         {
             string deviceName = item.deviceEntityName;
-            onClickAcitons[deviceName] = delegate
+            onClickActions[deviceName] = delegate
             {
                 OnAssemblyCorrect(GetDeviceAssemblyEntity(deviceName));
             };
-            ((InteractableOnPressReceiver)GetEntity<Interactable>(deviceName).InteractableEvents[0].Receiver).OnRelease.AddListener(new UnityAction(onClickAcitons[deviceName].Invoke));
+            ((InteractableOnPressReceiver)GetEntity<Interactable>(deviceName).InteractableEvents[0].Receiver).OnRelease.AddListener(new UnityAction(onClickActions[deviceName].Invoke));
             if (string.IsNullOrEmpty(deviceName))
             {
                 // 如果设备实体不存在，打印错误信息
@@ -84,7 +84,7 @@ public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
         foreach (var item in deviceEntityNameList)
         {
             DisplayEntity(false, item.targetEntity);
-            if (onClickAcitons.TryGetValue(item.deviceEntityName, out Action action))
+            if (onClickActions.TryGetValue(item.deviceEntityName, out Action action))
             {
                 ((InteractableOnPressReceiver)GetEntity<Interactable>(item.deviceEntityName).InteractableEvents[0].Receiver).OnRelease.RemoveListener(new UnityAction(action.Invoke));
             }
@@ -97,7 +97,7 @@ public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
         if (Vector3.Distance(GetEntity<EntityItem>(deviceAssemblyEntity.deviceEntityName).transform.localPosition, deviceAssemblyEntity.targetPosition) <= deviceAssemblyDistance)
         {
             string deviceEntityName = deviceAssemblyEntity.deviceEntityName;
-            ((InteractableOnPressReceiver)GetEntity<Interactable>(deviceEntityName).InteractableEvents[0].Receiver).OnRelease.RemoveListener(new UnityAction(onClickAcitons[deviceEntityName].Invoke));
+            ((InteractableOnPressReceiver)GetEntity<Interactable>(deviceEntityName).InteractableEvents[0].Receiver).OnRelease.RemoveListener(new UnityAction(onClickActions[deviceEntityName].Invoke));
             if (string.IsNullOrEmpty(deviceEntityName))
             {
                 // 如果设备实体不存在，打印错误信息

@@ -26,9 +26,9 @@ public class ModeSelection : BaseWindow
 
     public override void Init()
     {
-        var count = AudioFrameComponent.Instance.audioData.audioInfos;
+        var audioInfos = AudioFrameComponent.Instance.audioData.audioInfos;
 
-        AudioFrameComponent.Instance.PlayEffectAudio(count[count.Count - 1].audioName);
+        AudioFrameComponent.Instance.PlayEffectAudio(audioInfos[audioInfos.Count - 1].audioName);
 
         ((InteractableOnFocusReceiver) _practiceModeInteractable.InteractableEvents[0].Receiver).OnFocusOn
             .AddListener(OnPracticeModeEnter);

@@ -76,16 +76,16 @@ public class PracticeModeDeviceAssemblySceneComponent : SceneComponent
         deviceEntityNameList.Clear();
         for (int i = deviceSplitSceneComponent.deviceEntityNameList.Count - 1; i >= 0; i--)
         {
-            DeviceSplitEntity tmpEnitity = deviceSplitSceneComponent.deviceEntityNameList[i];
+            DeviceSplitEntity tmpEntity = deviceSplitSceneComponent.deviceEntityNameList[i];
 
             deviceEntityNameList.Add(new DeviceAssemblyEntity
             {
-                deviceEntityName = tmpEnitity.deviceEntityName,
-                deviceToolTipEntityName = tmpEnitity.deviceToolTipEntityName,
-                highEntityNameList = tmpEnitity.highEntityNameList,
-                targetPosition = tmpEnitity.defaultPosition,
-                targetRotation = tmpEnitity.defaultRotation,
-                targetEntity = tmpEnitity.deviceEntityName + "_Target",
+                deviceEntityName = tmpEntity.deviceEntityName,
+                deviceToolTipEntityName = tmpEntity.deviceToolTipEntityName,
+                highEntityNameList = tmpEntity.highEntityNameList,
+                targetPosition = tmpEntity.defaultPosition,
+                targetRotation = tmpEntity.defaultRotation,
+                targetEntity = tmpEntity.deviceEntityName + "_Target",
                 scatterPosition = scatterPositionList[deviceSplitSceneComponent.deviceEntityNameList.Count - 1 - i]
             });
         }

@@ -26,8 +26,8 @@ public class StructuralCognitionSceneComponent : SceneComponent
     public Dictionary<string, string> DeviceNameDic = new Dictionary<string, string>();
     public List<DeviceNameList> RandomDeviceList;
     private List<DeviceSplitEntity> deviceSplitEntities;
-    private Dictionary<string, Action> onClickAcitons = new Dictionary<string, Action>();
-    private Dictionary<string, Action> onClickAcitons_UI = new Dictionary<string, Action>();
+    private Dictionary<string, Action> onClickActions = new Dictionary<string, Action>();
+    private Dictionary<string, Action> onClickActions_UI = new Dictionary<string, Action>();
     public string selectDeviceName;
     public string selectDeviceEntityName;
     public override void StartComponent()
@@ -76,14 +76,14 @@ public class StructuralCognitionSceneComponent : SceneComponent
         {
             GetEntity<MeshRenderer>(item.entityName + "ToolTipLabel").enabled = false;
         }
-        foreach (var deviceName in RandomDeviceList)
+        foreach (var item in RandomDeviceList)
         {
-            onClickAcitons[deviceName.entityName] = () => OnDeviceClick(deviceName.entityName);
-            GetEntity<Interactable>(deviceName.entityName).OnClick.AddListener(onClickAcitons[deviceName.entityName].Invoke);
-            ((InteractableOnTouchReceiver)GetEntity<Interactable>(deviceName.entityName).InteractableEvents[2].Receiver).OnTouchStart.AddListener(onClickAcitons[deviceName.entityName].Invoke);
+            onClickActions[item.entityName] = () => OnDeviceClick(item.entityName);
+            GetEntity<Interactable>(item.entityName).OnClick.AddListener(onClickActions[item.entityName].Invoke);
+            ((InteractableOnTouchReceiver)GetEntity<Interactable>(item.entityName).InteractableEvents[2].Receiver).OnTouchStart.AddListener(onClickActions[item.entityName].Invoke);
 
-            onClickAcitons_UI[deviceName.entityName] = () => ShowDeviceNameSelectView(deviceName.entityName);
-            GetEntity<Interactable>(deviceName.entityName + "DeviceSelect").OnClick.AddListener(onClickAcitons_UI[deviceName.entityName].Invoke);
+            onClickActions_UI[item.entityName] = () => ShowDeviceNameSelectView(item.entityName);
+            GetEntity<Interactable>(item.entityName + "DeviceSelect").OnClick.AddListener(onClickActions_UI[item.entityName].Invoke);
         }
         foreach (DeviceNameList item in RandomDeviceList)
         {
@@ -132,8 +132,8 @@ public class StructuralCognitionSceneComponent : SceneComponent
     {
         GetEntity<BoundsControl>(deviceName).enabled = false;
         GetEntity<BoxCollider>(deviceName).enabled = false;
-        GetEntity<Interactable>(deviceName).OnClick.RemoveListener(onClickAcitons[deviceName].Invoke);
-        ((InteractableOnTouchReceiver)GetEntity<Interactable>(deviceName).InteractableEvents[2].Receiver).OnTouchStart.RemoveListener(onClickAcitons[deviceName].Invoke);
+        GetEntity<Interactable>(deviceName).OnClick.RemoveListener(onClickActions[deviceName].Invoke);
+        ((InteractableOnTouchReceiver)GetEntity<Interactable>(deviceName).InteractableEvents[2].Receiver).OnTouchStart.RemoveListener(onClickActions[deviceName].Invoke);
     }
     void ShowToolTipCanvas(string deviceName)
     {
@@ -177,15 +177,15 @@ public class StructuralCognitionSceneComponent : SceneComponent
             currentScore[DeviceNameDic[selectDeviceName]] = 0;
         }
 
-        int randCount = 0;
+        int correctCount = 0;
         foreach (var item in currentScore)
         {
             if (item.Value > 0)
             {
-                randCount++;
+                correctCount++;
             }
         }
-        if (randCount == RandomCount)
+        if (correctCount == RandomCount)
         {
             await UniTask.Delay(TimeSpan.FromSeconds(0.5f));
             StopStructuralCognition();
@@ -228,9 +228,9 @@ public class StructuralCognitionSceneComponent : SceneComponent
         }
         foreach (var item in RandomDeviceList)
         {
-            GetEntity<Interactable>(item.entityName).OnClick.RemoveListener(onClickAcitons[item.entityName].Invoke);
-            ((InteractableOnTouchReceiver)GetEntity<Interactable>(item.entityName).InteractableEvents[2].Receiver).OnTouchStart.RemoveListener(onClickAcitons[item.entityName].Invoke);
-            GetEntity<Interactable>(item.entityName + "DeviceSelect").OnClick.RemoveListener(onClickAcitons_UI[item.entityName].Invoke);
+            GetEntity<Interactable>(item.entityName).OnClick.RemoveListener(onClickActions[item.entityName].Invoke);
+            ((InteractableOnTouchReceiver)GetEntity<Interactable>(item.entityName).InteractableEvents[2].Receiver).OnTouchStart.RemoveListener(onClickActions[item.entityName].Invoke);
+            GetEntity<Interactable>(item.entityName + "DeviceSelect").OnClick.RemoveListener(onClickActions_UI[item.entityName].Invoke);
         }
         HideView(typeof(DeviceNameSelect));
     }

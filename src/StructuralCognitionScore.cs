@@ -58,9 +58,9 @@ public class StructuralCognitionScore : BaseWindow
             totalScore += data.Value;
         }
 
-        foreach (var VARIABLE in ListenerFrameComponent.Instance.assessmentModeDeviceAssemblySceneComponent.GetAssemblyScore())
+        foreach (var data in ListenerFrameComponent.Instance.assessmentModeDeviceAssemblySceneComponent.GetAssemblyScore())
         {
-            totalScore += VARIABLE.Value;
+            totalScore += data.Value;
         }
         _totalScore.text = $"总成绩:{totalScore.ToString("F")}";  
     }

@@ -97,9 +97,9 @@ public class SubmitScore : BaseWindow
             totalScore += data.Value;
         }
 
-        foreach (var VARIABLE in ListenerFrameComponent.Instance.assessmentModeDeviceAssemblySceneComponent.GetAssemblyScore())
+        foreach (var data in ListenerFrameComponent.Instance.assessmentModeDeviceAssemblySceneComponent.GetAssemblyScore())
         {
-            totalScore += VARIABLE.Value;
+            totalScore += data.Value;
         }
         ListenerFrameComponent.Instance.cloudPlatformSceneComponent.ExpStep("0", totalScore.ToString("F"), "成绩提交", totalScore.ToString("F"));  
     }

@@ -7,7 +7,6 @@ using Microsoft.MixedReality.Toolkit.Utilities;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 
 public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
 {
@@ -69,7 +68,7 @@ public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
             {
                 OnAssemblyCorrect(GetDeviceAssemblyEntity(deviceName));
             };
-            ((InteractableOnPressReceiver)GetEntity<Interactable>(deviceName).InteractableEvents[0].Receiver).OnRelease.AddListener(new UnityAction(onClickActions[deviceName].Invoke));
+            ((InteractableOnPressReceiver)GetEntity<Interactable>(deviceName).InteractableEvents[0].Receiver).OnRelease.AddListener(onClickActions[deviceName].Invoke);
             if (string.IsNullOrEmpty(deviceName))
             {
                 // 如果设备实体不存在，打印错误信息
@@ -86,7 +85,7 @@ public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
             DisplayEntity(false, item.targetEntity);
             if (onClickActions.TryGetValue(item.deviceEntityName, out Action action))
             {
-                ((InteractableOnPressReceiver)GetEntity<Interactable>(item.deviceEntityName).InteractableEvents[0].Receiver).OnRelease.RemoveListener(new UnityAction(action.Invoke));
+                ((InteractableOnPressReceiver)GetEntity<Interactable>(item.deviceEntityName).InteractableEvents[0].Receiver).OnRelease.RemoveListener(action.Invoke);
             }
         }
     }
@@ -97,7 +96,7 @@ public class AssessmentModeDeviceAssemblySceneComponent : SceneComponent
         if (Vector3.Distance(GetEntity<EntityItem>(deviceAssemblyEntity.deviceEntityName).transform.localPosition, deviceAssemblyEntity.targetPosition) <= deviceAssemblyDistance)
         {
             string deviceEntityName = deviceAssemblyEntity.deviceEntityName;
-            ((InteractableOnPressReceiver)GetEntity<Interactable>(deviceEntityName).InteractableEvents[0].Receiver).OnRelease.RemoveListener(new UnityAction(onClickActions[deviceEntityName].Invoke));
+            ((InteractableOnPressReceiver)GetEntity<Interactable>(deviceEntityName).InteractableEvents[0].Receiver).OnRelease.RemoveListener(onClickActions[deviceEntityName].Invoke);
             if (string.IsNullOrEmpty(deviceEntityName))
             {
                 // 如果设备实体不存在，打印错误信息

@@ -74,8 +74,7 @@ public class AssessmentModeDeviceAssemblyScore : BaseWindow
         }
 
 
-        var totalScore = "总成绩:" + score.ToString("F");
-        _totalScore.text = totalScore;
+        _totalScore.text = "总成绩:" + score.ToString("F");
     }
 
     private void OnReturnExit()

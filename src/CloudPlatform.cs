@@ -40,13 +40,12 @@ public class CloudPlatform
     /// </summary>
     public static async UniTask<string> StartExperiment(string experimentUrl,string itemID,string userId)
     {
-        var requestUrl = experimentUrl;
         var requestDataList = new Dictionary<string, string>();
         requestDataList.Add("itemID",itemID);
         requestDataList.Add("subID","0");
         requestDataList.Add("userAutoid",userId);
         requestDataList.Add("key","YOUR_PLATFORM_KEY");
-        return await SendRequest(requestUrl,requestDataList);
+        return await SendRequest(experimentUrl,requestDataList);
     }
 
     /// <summary>
@@ -58,7 +57,6 @@ public class CloudPlatform
     /// <param name="totalScore">总分数</param>
     public static async UniTask<string> ExpStep(string expStepUrl,string recordId,string stepNum,string stepScore,string stepDesc,string totalScore)
     {
-        var requestUrl = expStepUrl;
         var requestDataList = new Dictionary<string, string>();
         requestDataList.Add("recordid",recordId);
         requestDataList.Add("stepnum",stepNum);
@@ -67,7 +65,7 @@ public class CloudPlatform
         requestDataList.Add("totalScore",totalScore);
         requestDataList.Add("mode","3");
         requestDataList.Add("type","study");
-        return await SendRequest(requestUrl,requestDataList);
+        return await SendRequest(expStepUrl,requestDataList);
     }
     
     private static string DictionaryToString(Dictionary<string, string> parameter)

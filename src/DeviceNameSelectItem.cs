@@ -37,15 +37,15 @@ public class DeviceNameSelectItem : ChildBaseWindow
     public override void OnSelect()
     {
         base.OnSelect();
-        DisPlayObj(true, _deviceSelect.gameObject);
-        DisPlayObj(false, _deviceUnSelect.gameObject);
+        DisPlayObj(true, _deviceSelect);
+        DisPlayObj(false, _deviceUnSelect);
     }
 
     public override void OnUnSelect()
     {
         base.OnUnSelect();
-        DisPlayObj(false, _deviceSelect.gameObject);
-        DisPlayObj(true, _deviceUnSelect.gameObject);
+        DisPlayObj(false, _deviceSelect);
+        DisPlayObj(true, _deviceUnSelect);
     }
 
     public override void InitData(int itemIndexValue, string content)

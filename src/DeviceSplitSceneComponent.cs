@@ -67,7 +67,6 @@ public class DeviceSplitSceneComponent : SceneComponent
             = GameObject.Find("ToolTipInitComponent").GetComponent<ToolTipInitComponent>();
         for (int i = 0; i < deviceEntityNameList.Count; i++)
         {
-            string entityName = "";
             DeviceSplitEntity entity = deviceEntityNameList[i];
 
             if (toolTipInitComponent.deviceEntityObj.Count != 0)
@@ -75,7 +74,7 @@ public class DeviceSplitSceneComponent : SceneComponent
                 entity.deviceEntityName = toolTipInitComponent.deviceEntityObj[i].name;
             }
 
-            entityName = entity.deviceEntityName;
+            string entityName = entity.deviceEntityName;
             var deviceEntity = GetEntity<EntityItem>(entityName).gameObject;
             entity.deviceToolTipEntityName = entityName + "ToolTip";
             entity.highEntityNameList.Clear();

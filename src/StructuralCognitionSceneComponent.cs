@@ -55,11 +55,9 @@ public class StructuralCognitionSceneComponent : SceneComponent
         DeviceNameDic.Clear();
         currentScore.Clear();
         RandomCount = Math.Min(RandomCount, StructuralCognitionDeviceList.Count);
-        int index;
-        DeviceNameList deviceNameList;
-        for (index = 0; index < RandomCount; index++)
+        for (int index = 0; index < RandomCount; index++)
         {
-            deviceNameList = GetRandomDevice();
+            DeviceNameList deviceNameList = GetRandomDevice();
             RandomDeviceList.Add(deviceNameList);
             DeviceNameDic.Add(deviceNameList.entityName, deviceNameList.deviceName);
             currentScore.Add(deviceNameList.deviceName, 0f);

@@ -1,4 +1,3 @@
-using System.Diagnostics.Tracing;
 using DltFramework;
 using Microsoft.MixedReality.Toolkit.UI;
 using TMPro;
